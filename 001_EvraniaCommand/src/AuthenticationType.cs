@@ -1,0 +1,8 @@
+namespace Evrania.Command
+{
+    public enum AuthenticationType
+    {
+        Cloud,
+        Domain,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Evrania.Command
+{
+    public enum EvraniaGrid
+    {
+        UK,
+        US,
+        ZA,
+        AU,
+        JE,
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Exchange.WebServices.Data;
+
+namespace Evrania.Graymail.MailboxPrep
+{
+    public class DistributionListResolver
+    {
+        private ExchangeService c_service;
+
+        public DistributionListResolver(ExchangeService service) { c_service = service; }
+
+        public IEnumerable<EmailAddress> GetMailboxes(string dlist)
+        {
+            return ExpandGroup(new EmailAddress(dlist));
+        }
+        private IEnumerable<EmailAddress> ExpandGroup(EmailAddress dlist)
+        {
+            ExpandGroupResults results = null;
+            try { results = c_service.ExpandGroup(dlist); }
+            catch (ServiceResponseException ex)
+            {
+                if ((int)ex.ErrorCode == 295)
+                    throw new ApplicationException(string.Format("{0} does not contain a valid group [{1}]", dlist, ex.ErrorCode));
+                else throw ex;
+            }
+
+            if (results != null)
+            {
+                List<EmailAddress> addresses = new List<EmailAddress>();
+                foreach (EmailAddress address in results.Members)
+                {
+                    if (address.MailboxType == MailboxType.Mailbox)
+                        addresses.Add(address);
+                    else addresses.AddRange(ExpandGroup(address));
+                }
+                return addresses;
+            }
+            return new EmailAddress[0];
+        }
+    }
+}
