@@ -14,14 +14,14 @@ namespace Evrania.Common
     /// <summary>
     /// Class of utility functions for Filesystem...
     /// </summary>
-    class FileSystemUtils
+    static class FileSystemUtils
     {
         /// <summary>
         /// Encodes a folder or file name
         /// </summary>
         /// <param name="value">The value to be encoded</param>
         /// <returns>Encoded folder or file name</returns>
-        public static string FileNameEncode(string value)
+        public static string FileNameEncode(this string value)
         {
             char[] chArray = Path.GetInvalidFileNameChars();
             StringBuilder builder = new StringBuilder();

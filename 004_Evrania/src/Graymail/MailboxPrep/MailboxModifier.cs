@@ -4,7 +4,7 @@ using Microsoft.Exchange.WebServices.Data;
 namespace Evrania.Graymail.MailboxPrep
 {
     public enum BulkMailFolderLocation { Inbox, Root }
-    public enum RulePriority { High, Low }
+    public enum RulePriority { High, Normal, Low }
 
     public class MailboxModifier
     {
