@@ -75,8 +75,9 @@ namespace Evrania.Command
         {
             if (text == null) throw new ArgumentNullException("text");
             // Text that would overflow is cut to leave one column spare. Example: with a buffer of
-            // 80 and 75 used, a 10-character text keeps its first 4 characters.
-            if (this.CurrentLength() + text.Length > c_buffer_width) text = text.Substring(0, c_buffer_width - this.CurrentLength() - 1);
+            // 80 and 75 used, a 10-character text keeps its first 4 characters; with no room left
+            // it keeps none.
+            if (this.CurrentLength() + text.Length > c_buffer_width) text = text.Substring(0, Math.Max(0, c_buffer_width - this.CurrentLength() - 1));
             this.c_columns.Add(new Column() { Wide = text.Length, Align = TextAlign.Padding, Text = text });
             return this;
         }
