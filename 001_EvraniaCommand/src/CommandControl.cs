@@ -78,9 +78,13 @@ namespace Evrania.Command {
 								return 0;
 							}
 							case ArgumentSetAction.Load: {
-								if ( argSetRepo.Load() == null ) {
+								var loaded = argSetRepo.Load();
+								if ( loaded == null ) {
 									this.ShowArgSetLoadFail();
 									return 0;
+								}
+								if ( string.IsNullOrEmpty( this.Args.Command ) ) {
+									this.Args.Command = CommandArguments.GetArgValue<string>( loaded.ArgumentSet, null, "-command", null );
 								}
 								break;
 							}
