@@ -461,7 +461,7 @@ namespace Evrania.Command
                 if (IsValidArgName(args[i]))
                 {
                     if (!string.IsNullOrEmpty(argName))
-                        argset[argName.Substring(1)] = argVal;
+                        AddArgValue(argName.Substring(1), argVal, argset);
                     else if (!string.IsNullOrEmpty(argVal))
                         argset["-command"] = argVal;
 
@@ -478,7 +478,7 @@ namespace Evrania.Command
             }
 
             if (!string.IsNullOrEmpty(argName))
-                argset[argName.Substring(1)] = argVal;
+                AddArgValue(argName.Substring(1), argVal, argset);
             else if (!string.IsNullOrEmpty(argVal))
                 argset["-command"] = argVal;
 
