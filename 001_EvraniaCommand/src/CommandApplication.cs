@@ -285,8 +285,26 @@ namespace Evrania.Command
             ar.ArgumentError(CommandApplication<T>.Cmd, aex);
         }
 
+        /// <summary>
+        /// Writes each argument of the command with the value it parsed; lists are joined by commas.
+        /// </summary>
         private void ShowArguments()
         {
+            CommandApplication<T>.Cmd.PushStyle(ConsoleStyle.Info).WriteLine("ARGUMENT VALUES:").PopStyle();
+            CommandApplication<T>.Cmd.SetGrid()
+                .AddConstantColumn(3, ' ')
+                .AddFixedWidthColumn(36, CommandGrid.TextAlign.Left)
+                .AddConstantColumn(1, ' ')
+                .AddVariableWidthColumn();
+
+            foreach (var prop in ReflectionUtil.RetrievePropertyList<ArgumentAttributeBase>(this.Args))
+            {
+                object value = prop.Item1.GetValue(this.Args, null);
+                if (value is System.Collections.IEnumerable && !(value is string))
+                    value = string.Join(", ", ((System.Collections.IEnumerable)value).Cast<object>());
+                CommandApplication<T>.Cmd.WriteGridRow("-" + (prop.Item2.FullName ?? prop.Item2.ShortName), value);
+            }
+            CommandApplication<T>.Cmd.WriteLine();
         }
 
         /// <summary>
