@@ -605,7 +605,7 @@ namespace Evrania.Command
 
         public T ReadLine<T>( string label )
         {
-            return default( T );
+            return CommandArguments.ConvertValue<T>( ReadLine( label ) );
         }
 
         public string ReadPassword( string label )
