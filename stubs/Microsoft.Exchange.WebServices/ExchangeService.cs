@@ -60,9 +60,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class ImpersonatedUserId
     {
-        public ImpersonatedUserId(ConnectingIdType idType, string id) { IdType = idType; Id = id; }
-
-        public ConnectingIdType IdType { get; private set; }
+        public ImpersonatedUserId(ConnectingIdType idType, string id) { Id = id; }
 
         public string Id { get; private set; }
     }

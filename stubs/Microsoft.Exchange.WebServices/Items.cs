@@ -24,29 +24,22 @@ namespace Microsoft.Exchange.WebServices.Data
         public FolderId(string uniqueId) { UniqueId = uniqueId; }
 
         public string UniqueId { get; private set; }
-
-        public override string ToString() { return UniqueId; }
     }
 
     public class PropertyDefinitionBase
     {
-        internal PropertyDefinitionBase(string name) { Name = name; }
-
-        public string Name { get; private set; }
     }
 
     public static class FolderSchema
     {
-        public static readonly PropertyDefinitionBase DisplayName = new PropertyDefinitionBase("DisplayName");
-        public static readonly PropertyDefinitionBase Id = new PropertyDefinitionBase("Id");
+        public static readonly PropertyDefinitionBase DisplayName = new PropertyDefinitionBase();
+        public static readonly PropertyDefinitionBase Id = new PropertyDefinitionBase();
     }
 
     /// <summary>The properties to load; the server always answers with all of a folder's.</summary>
     public class PropertySet
     {
-        public PropertySet(params PropertyDefinitionBase[] additionalProperties) { Properties = additionalProperties; }
-
-        public PropertyDefinitionBase[] Properties { get; private set; }
+        public PropertySet(params PropertyDefinitionBase[] additionalProperties) { }
     }
 
     public class FolderView
