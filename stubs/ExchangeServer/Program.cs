@@ -158,13 +158,14 @@ class Store
                 throw new StoreException("ErrorImpersonateUserDenied", $"The account {account.Address} does not have permission to act for {mailbox}.");
             if (!state.TryGetValue(mailbox, out var box))
                 throw new StoreException("ErrorNonExistentMailbox", $"No mailbox is known for {mailbox}.");
-            mailbox = accounts.First(a => string.Equals(a.Address, mailbox, StringComparison.OrdinalIgnoreCase)).Address;
+            mailbox = Find(mailbox).Address;
 
             switch (op)
             {
                 case "GetFolder": return FolderJson(box, (string)request["folder"]);
                 case "FindFolders":
-                    string parent = FolderJson(box, (string)request["folder"])["id"].ToString();
+                    string parent = (string)request["folder"];
+                    FolderJson(box, parent);
                     return new JsonArray(box.Folders.Where(f => f.Parent == parent).Take((int)request["max"]).Select(f => FolderJson(box, f.Id)).ToArray());
                 case "CreateFolder": return CreateFolder(mailbox, box, (string)request["parent"], (string)request["displayName"]);
                 case "DeleteFolder":
@@ -247,7 +248,7 @@ class Store
     {
         if (groupNames.TryGetValue(address, out var groupName))
             return new JsonObject { ["address"] = address, ["name"] = groupName, ["type"] = "PublicGroup" };
-        var account = accounts.First(a => string.Equals(a.Address, address, StringComparison.OrdinalIgnoreCase));
+        var account = Find(address);
         return new JsonObject { ["address"] = account.Address, ["name"] = account.Name, ["type"] = "Mailbox" };
     }
 }
