@@ -92,7 +92,7 @@ namespace Evrania.Graymail
             set;
         }
 
-        [BooleanOption( null, "-force",
+        [BooleanOption( null, "force",
             Required = false,
             Default = false,
             ValueDescriptor = "force",

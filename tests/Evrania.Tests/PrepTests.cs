@@ -42,7 +42,7 @@ namespace Evrania.Tests
             Assert.Contains("Mailbox has already been processed", File.ReadAllText(home.File("MailboxPrepSummary.html")));
 
             mark = server.Mark;
-            var forced = home.Run("Prep-Mailbox", "-m", "bob@localhost", "-f", "Bulk1", "-r", "Rule1", "--force");
+            var forced = home.Run("Prep-Mailbox", "-m", "bob@localhost", "-f", "Bulk1", "-r", "Rule1", "-force");
             Assert.Contains("Prepping bob@localhost...", forced.Output);
             Assert.Contains("[bob@localhost] rule deleted: Rule1", server.Since(mark));
             Assert.Contains("[bob@localhost] rule made: Rule1", server.Since(mark));
@@ -143,7 +143,7 @@ namespace Evrania.Tests
             }
 
             mark = server.Mark;
-            home.Run("Prep-Mailbox", "-m", "carol@localhost", "-f", "Bulk7", "-r", "Rule7", "--force");
+            home.Run("Prep-Mailbox", "-m", "carol@localhost", "-f", "Bulk7", "-r", "Rule7", "-force");
             Assert.Contains("[carol@localhost] folder made: Inbox/Bulk7", server.Since(mark));
         }
 
