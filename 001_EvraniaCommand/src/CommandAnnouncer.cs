@@ -216,7 +216,7 @@ namespace Evrania.Command
                     {
                         var attr = pair.Item2 as EnumListOptionAttribute;
                         var prop = attr.GetType().GetProperty("Default");
-                        string strList = null;
+                        string strList = "";
 
                         if (prop != null)
                         {

@@ -26,6 +26,12 @@ namespace Evrania.Tests
         [EmailOption("e", "email")] public string Email { get; set; }
     }
 
+    public class ListDefaults : CommandArguments
+    {
+        [GridListOption("n", "none", Default = new EvraniaGrid[0])] public EvraniaGrid[] None { get; set; }
+        [GridListOption("t", "two", Default = new[] { EvraniaGrid.UK, EvraniaGrid.US })] public EvraniaGrid[] Two { get; set; }
+    }
+
     /// <summary>How CommandArguments.Parse reads each kind of option, and GetArgSet.</summary>
     public class ParseRuleTests
     {
@@ -143,6 +149,7 @@ namespace Evrania.Tests
         }
     }
 
+    [Collection(nameof(Console))]
     public class HelperRuleTests
     {
         [Fact]
@@ -192,6 +199,25 @@ namespace Evrania.Tests
             Assert.Equal("[--quiet [<true | false>]]", HelpFormatter.ArgSwitch(null, "-quiet", true, "?true | false"));
             Assert.Equal("(default: Inbox)", HelpFormatter.DefaultValue("Inbox"));
             Assert.Equal("", HelpFormatter.DefaultValue(null));
+        }
+
+        [Fact]
+        public void SwitchesHelp_EnumListDefault_EmptyShowsNone_OthersJoined()
+        {
+            var output = new StringWriter();
+            var oldOut = Console.Out;
+            try
+            {
+                Console.SetOut(output);
+                new CommandAnnouncer().SwitchesHelp(new CommandConsole(), ReflectionUtil.RetrievePropertyList<ArgumentAttributeBase>(new ListDefaults()), false);
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+            }
+            string[] rows = output.ToString().Split('\n');
+            Assert.Equal("[-n | -none <enum values>]", rows.Single(r => r.Contains("-none")).Trim());
+            Assert.EndsWith("(default: UK, US)", rows.Single(r => r.Contains("-two")).TrimEnd());
         }
 
         [Fact]

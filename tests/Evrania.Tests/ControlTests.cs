@@ -3,6 +3,7 @@ using Xunit;
 
 namespace Evrania.Tests
 {
+    [Collection(nameof(Console))]
     public class ControlTests
     {
         [Fact]
