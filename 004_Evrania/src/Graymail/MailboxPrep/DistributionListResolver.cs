@@ -7,15 +7,19 @@ namespace Evrania.Graymail.MailboxPrep
     public class DistributionListResolver
     {
         private ExchangeService c_service;
+        private HashSet<string> c_expanded = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
 
         public DistributionListResolver(ExchangeService service) { c_service = service; }
 
         public IEnumerable<EmailAddress> GetMailboxes(string dlist)
         {
+            c_expanded.Clear();
             return ExpandGroup(new EmailAddress(dlist));
         }
         private IEnumerable<EmailAddress> ExpandGroup(EmailAddress dlist)
         {
+            if (!c_expanded.Add(dlist.Address))
+                return new EmailAddress[0];
             ExpandGroupResults results = null;
             try { results = c_service.ExpandGroup(dlist); }
             catch (ServiceResponseException ex)
@@ -32,7 +36,8 @@ namespace Evrania.Graymail.MailboxPrep
                 {
                     if (address.MailboxType == MailboxType.Mailbox)
                         addresses.Add(address);
-                    else addresses.AddRange(ExpandGroup(address));
+                    else if (address.MailboxType == MailboxType.PublicGroup)
+                        addresses.AddRange(ExpandGroup(address));
                 }
                 return addresses;
             }

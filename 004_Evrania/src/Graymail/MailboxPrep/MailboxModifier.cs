@@ -50,7 +50,6 @@ namespace Evrania.Graymail.MailboxPrep
         }
         private static Folder FindBulkMailFolder(ExchangeService service, string foldername, BulkMailFolderLocation location)
         {
-            try
             {
                 Folder root = Folder.Bind(service, ResolveLocation(location));
                 root.Load(new PropertySet(FolderSchema.DisplayName, FolderSchema.Id));
@@ -60,7 +59,6 @@ namespace Evrania.Graymail.MailboxPrep
                             return folder;
                 }
             }
-            catch { }
             return null;
         }
         private static Folder CreateBulkMailFolder(ExchangeService service, string foldername, BulkMailFolderLocation location)
@@ -98,14 +96,12 @@ namespace Evrania.Graymail.MailboxPrep
         }
         private static Rule FindBulkMailRule(ExchangeService service, string rulename)
         {
-            try
             {
                 RuleCollection rules = service.GetInboxRules();
                 foreach (Rule rule in rules)
                     if (string.Equals(rule.DisplayName, rulename, StringComparison.InvariantCultureIgnoreCase))
                         return rule;
             }
-            catch { }
             return null;
         }
         private static void DeleteBulkMailRule(ExchangeService service, string rulename)

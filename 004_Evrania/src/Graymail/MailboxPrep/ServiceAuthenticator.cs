@@ -34,13 +34,13 @@ namespace Evrania.Graymail.MailboxPrep
         {
             User = context.User;
             Domain = context.Domain;
-            Mailbox = context.Mailbox;
 
             if (context.IsIntegratedAuthentation)
                  Authenticate();
             else if (context.IsUserPrinciple)
                 Authenticate(context.User, context.Pass);
             else Authenticate(context.User, context.Pass, context.Domain);
+            Mailbox = context.Mailbox;
         }
 
         public void ValidateBinding()
