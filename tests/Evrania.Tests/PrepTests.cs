@@ -92,6 +92,15 @@ namespace Evrania.Tests
             var wrong = home.Run("Prep-Group", "-g", "bob@localhost");
             Assert.NotEqual(0, wrong.Code);
             Assert.Contains("bob@localhost does not contain a valid group", wrong.Output);
+
+            // Two groups that hold each other: each member once, and the expansion ends.
+            string data = home.File("ring.json");
+            File.WriteAllText(data, File.ReadAllText(Path.Combine(Paths.Root, "stubs/ExchangeServer/mailboxes.json"))
+                .Replace("\"erin@localhost\" ]", "\"erin@localhost\", \"staff@localhost\" ]"));
+            using var ring = new StandIn(StandIn.FreePort(), data);
+            var ringHome = new Home();
+            ring.Connect(ringHome, "alice@localhost", "Alice-Pass-1");
+            Assert.Contains("Found 3 Mailboxes to Prep", ringHome.Run("Prep-Group", "-g", "staff@localhost", "-r", "Rule4").Output);
         }
 
         [Fact]

@@ -68,12 +68,17 @@ namespace Evrania.Tests
 
         public StandIn() : this(FreePort()) { }
 
-        internal StandIn(int port)
+        internal StandIn(int port, string data = null)
         {
             Port = port;
             var start = new ProcessStartInfo(Paths.Server) { RedirectStandardOutput = true, RedirectStandardError = true };
             start.ArgumentList.Add("--port");
             start.ArgumentList.Add(port.ToString());
+            if (data != null)
+            {
+                start.ArgumentList.Add("--data");
+                start.ArgumentList.Add(data);
+            }
             process = Process.Start(start);
             var ready = new TaskCompletionSource();
             process.OutputDataReceived += (_, e) =>
@@ -105,7 +110,7 @@ namespace Evrania.Tests
             Assert.Contains("Authenticated User Context:", result.Output);
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -1,4 +1,10 @@
+using System.Net;
+using System.Net.Security;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using Evrania.Graymail.MailboxPrep;
 using Evrania.Settings;
+using Microsoft.Exchange.WebServices.Data;
 using Xunit;
 
 namespace Evrania.Tests
@@ -63,8 +69,31 @@ namespace Evrania.Tests
         [Fact]
         public void RedirectionUrl_OnlyHttpsIsAccepted()
         {
-            Assert.True(Evrania.Graymail.MailboxPrep.ServiceValidator.RedirectionUrlValidationCallback("https://mail.example.com/autodiscover/autodiscover.xml"));
-            Assert.False(Evrania.Graymail.MailboxPrep.ServiceValidator.RedirectionUrlValidationCallback("http://mail.example.com/autodiscover/autodiscover.xml"));
+            Assert.True(ServiceValidator.RedirectionUrlValidationCallback("https://mail.example.com/autodiscover/autodiscover.xml"));
+            Assert.False(ServiceValidator.RedirectionUrlValidationCallback("http://mail.example.com/autodiscover/autodiscover.xml"));
+        }
+
+        [Fact]
+        public void Certificate_SelfSignedOnlyForTheHostItNames()
+        {
+            using var key = RSA.Create(2048);
+            using var cert = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+            using var chain = new X509Chain();
+            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            chain.Build(cert);
+            ServiceValidator.Initialize();
+            var callback = ServicePointManager.ServerCertificateValidationCallback;
+            Assert.True(callback(null, cert, chain, SslPolicyErrors.RemoteCertificateChainErrors));
+            Assert.False(callback(null, cert, chain, SslPolicyErrors.RemoteCertificateChainErrors | SslPolicyErrors.RemoteCertificateNameMismatch));
+        }
+
+        [Fact]
+        public void Authenticate_KeepsTheContextsMailbox()
+        {
+            var authenticator = new ServiceAuthenticator(new ExchangeService(ExchangeVersion.Exchange2010_SP1));
+            authenticator.Authenticate(new ConnectContext { User = "alice@localhost", Pass = "Alice-Pass-1", Mailbox = "shared@localhost" });
+            Assert.Equal("shared@localhost", authenticator.Mailbox);
         }
     }
 }
