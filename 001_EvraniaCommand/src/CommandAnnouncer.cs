@@ -220,7 +220,7 @@ namespace Evrania.Command
 
                         if (prop != null)
                         {
-                            var list = prop.GetValue(attr, null) as System.Collections.IEnumerable;
+                            var list = prop.GetValue(attr, null) as System.Collections.IEnumerable ?? new object[0];
                             foreach (object val in list)
                                 strList = strList + val + attr.Delimiter + " ";
                             strList = strList.TrimEnd(attr.Delimiter, ' ');

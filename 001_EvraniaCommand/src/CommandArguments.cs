@@ -444,7 +444,7 @@ namespace Evrania.Command
             if (!eOption.Required && string.IsNullOrEmpty(eVal))
                 return;
 
-            if (eVal == null || !System.Text.RegularExpressions.Regex.Match(eVal, @"[A-Za-z0-9._%-]+@[A-Za-z0-9.-]+\.[A-Za-z]{2,4}").Success)
+            if (eVal == null || !System.Text.RegularExpressions.Regex.Match(eVal, @"^[A-Za-z0-9._%-]+@[A-Za-z0-9.-]+\.[A-Za-z]{2,4}$").Success)
                 throw new ArgumentException(string.Format(" -{0} '{1}' is not a valid email address", eOption.FullName ?? eOption.ShortName, eVal));
 
             pInfo.SetValue(this, eVal, null);

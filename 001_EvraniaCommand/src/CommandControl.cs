@@ -81,7 +81,7 @@ namespace Evrania.Command {
 								var loaded = argSetRepo.Load();
 								if ( loaded == null ) {
 									this.ShowArgSetLoadFail();
-									return 0;
+									return -1;
 								}
 								if ( string.IsNullOrEmpty( this.Args.Command ) ) {
 									this.Args.Command = CommandArguments.GetArgValue<string>( loaded.ArgumentSet, null, "-command", null );

@@ -120,10 +120,10 @@ namespace Evrania.Command
                             text = values[item].ToString().TrimEnd();
 
                         // A long value is cut to Wide-3 characters plus "...". Example: Wide 10
-                        // turns "abcdefghijklm" into "abcdefg...". Variable-width columns are
-                        // never cut.
+                        // turns "abcdefghijklm" into "abcdefg...". A column narrower than 3 keeps
+                        // only its first Wide characters. Variable-width columns are never cut.
                         if (col.Wide > 0 && text.Length > col.Wide)
-                            text = text.Substring(0, col.Wide - 3) + "...";
+                            text = col.Wide < 3 ? text.Substring(0, col.Wide) : text.Substring(0, col.Wide - 3) + "...";
                         item += 1;
                     }
 

@@ -3,9 +3,9 @@
  * inserted names. Show opens the resource named by HelpFile from the entry assembly and hands a
  * reader to ShowFile, which writes a break and then passes each line to ShowLine. ShowLine has
  * HelpLine split the line into text and tag segments, writes the text, expands the [app/] and
- * [command/] inserts, and pushes a style for each opening tag and pops one for each closing tag.
- * Styles therefore nest like a stack on the shared CommandConsole. Any failure while loading or
- * reading is printed as a build error, not thrown.
+ * [command/] inserts, and pushes a style for each known opening tag and pops one for each known
+ * closing tag. Styles therefore nest like a stack on the shared CommandConsole. Any failure while
+ * loading or reading is printed as a build error, not thrown.
  */
 using System;
 using System.Collections.Generic;
@@ -190,7 +190,7 @@ namespace Evrania.Command
 
         /// <summary>
         /// Tag names not listed here produce no output. An unknown opening tag pushes nothing,
-        /// while every closing tag pops the top style whatever its name.
+        /// and its closing tag pops nothing.
         /// </summary>
         private void ShowLine(string line)
         {
@@ -235,7 +235,8 @@ namespace Evrania.Command
                     }
                     else if (segment.IsClose)
                     {
-                        this.Cmd.PopStyle();
+                        if (new[] { "info", "warn", "error", "matrix", "example" }.Contains(segment.Markup))
+                            this.Cmd.PopStyle();
                     }
                 }
                 else

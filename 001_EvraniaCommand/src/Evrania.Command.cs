@@ -204,7 +204,7 @@ namespace Evrania.Command
         public CommandConsole WriteFixed( int width, char pad, string value )
         {
             Console.Write(
-                string.Format( value )
+                value
                     .PadRight( width, pad )
                         .Substring( 0, width )
                     );
@@ -745,7 +745,7 @@ namespace Evrania.Common
 
             if( spos == -1 ) return null;
 
-            var epos = line.IndexOf( end, spos + 1 );
+            var epos = line.IndexOf( end, spos + start.Length );
 
             if( epos == -1 ) return null;
             if( epos < spos + start.Length ) return null;

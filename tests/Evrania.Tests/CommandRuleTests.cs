@@ -30,6 +30,7 @@ namespace Evrania.Tests
     {
         [GridListOption("n", "none", Default = new EvraniaGrid[0])] public EvraniaGrid[] None { get; set; }
         [GridListOption("t", "two", Default = new[] { EvraniaGrid.UK, EvraniaGrid.US })] public EvraniaGrid[] Two { get; set; }
+        [GridListOption("z", "nil", Default = null)] public EvraniaGrid[] Nil { get; set; }
     }
 
     /// <summary>How CommandArguments.Parse reads each kind of option, and GetArgSet.</summary>
@@ -177,6 +178,8 @@ namespace Evrania.Tests
             Assert.Equal(AuthenticationType.Cloud, EnumUtils.ParseEnum("1", AuthenticationType.Cloud));
             Assert.Equal(AuthenticationType.Cloud, EnumUtils.ParseEnum("", AuthenticationType.Cloud));
             Assert.Equal(EvraniaGrid.AU, EnumUtils.ParseEnum("au", typeof(EvraniaGrid), "UK"));
+            Assert.Equal(EvraniaGrid.UK, EnumUtils.ParseEnum(" ", typeof(EvraniaGrid), "UK"));
+            Assert.Equal(EvraniaGrid.UK, EnumUtils.ParseEnum("nz", typeof(EvraniaGrid), "UK"));
             Assert.True(EnumUtils.IsEnumValue<EvraniaGrid>("za"));
             Assert.False(EnumUtils.IsEnumValue("nz", typeof(EvraniaGrid)));
             Assert.Throws<ArgumentNullException>(() => EnumUtils.IsEnumValue<EvraniaGrid>(" "));
@@ -189,6 +192,7 @@ namespace Evrania.Tests
             Assert.Equal("a%2Fb", "a/b".FileNameEncode());
             Assert.Equal("a/b:c", FileSystemUtils.FileNameDecode("a%2Fb%3Ac"));
             Assert.Equal("ab%", FileSystemUtils.FileNameDecode("ab%"));
+            Assert.Equal("50%off", FileSystemUtils.FileNameDecode("50%off".FileNameEncode()));
         }
 
         [Fact]
@@ -217,7 +221,25 @@ namespace Evrania.Tests
             }
             string[] rows = output.ToString().Split('\n');
             Assert.Equal("[-n | -none <enum values>]", rows.Single(r => r.Contains("-none")).Trim());
+            Assert.Equal("[-z | -nil <enum values>]", rows.Single(r => r.Contains("-nil")).Trim());
             Assert.EndsWith("(default: UK, US)", rows.Single(r => r.Contains("-two")).TrimEnd());
+        }
+
+        [Fact]
+        public void WriteFixed_WritesBracesAsText()
+        {
+            var output = new StringWriter();
+            var oldOut = Console.Out;
+            try
+            {
+                Console.SetOut(output);
+                new CommandConsole().WriteFixed(8, "a{b}");
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+            }
+            Assert.Equal("a{b}    ", output.ToString());
         }
 
         [Fact]
@@ -234,6 +256,7 @@ namespace Evrania.Tests
 
             var full = new CommandGrid(80, 80).AddFixedWidthColumn(75).AddConstantColumn("0123456789").AddFixedWidthColumn(10).AddConstantColumn(1);
             Assert.Equal("x".PadRight(75) + "0123" + "y" + "", full.Row("x", "y"));
+            Assert.Equal("ab", new CommandGrid(80, 80).AddFixedWidthColumn(2).Row("abcd"));
         }
 
         [Fact]

@@ -70,7 +70,7 @@ namespace Evrania.Common
                 throw new ArgumentException("T must be an enum");
 
             if (string.IsNullOrWhiteSpace(value))
-                return Convert.ChangeType(fallback, etype);
+                return Enum.Parse(etype, fallback);
 
             foreach (object ty in System.Enum.GetValues(etype))
             {
@@ -78,7 +78,7 @@ namespace Evrania.Common
                     return ty;
             }
 
-            return Convert.ChangeType(fallback, etype);
+            return Enum.Parse(etype, fallback);
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 /*
  * Escapes and restores characters that cannot appear in file names, using a percent sign followed
- * by the character code in hexadecimal. FileNameEncode rewrites each character listed by
+ * by the character code in hexadecimal. FileNameEncode rewrites '%' and each character listed by
  * Path.GetInvalidFileNameChars, and FileNameDecode turns each percent escape back into its
  * character.
  */
@@ -27,11 +27,11 @@ namespace Evrania.Common
             StringBuilder builder = new StringBuilder();
             foreach (char ch in value)
             {
-                if (chArray.Contains(ch))
+                if (chArray.Contains(ch) || ch == '%')
                 {
-                    // Example: ':' (code 3A) becomes "%3A". The hex digits are uppercase and have
-                    // no zero padding.
-                    builder.Append(string.Format("%{0}", ((int)ch).ToString("X")));
+                    // Example: ':' (code 3A) becomes "%3A", and '%' itself "%25". The hex digits
+                    // are uppercase, two of them, as FileNameDecode reads.
+                    builder.Append(string.Format("%{0}", ((int)ch).ToString("X2")));
                 }
                 else
                 {
