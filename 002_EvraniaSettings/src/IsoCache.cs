@@ -320,7 +320,7 @@ namespace Evrania.Settings
 						foreach (var item in vpairs)
 						{
 							bs.Write (item.Key);
-							bs.Write (item.Value);
+							bs.Write (item.Value ?? string.Empty);
 						}
 					}
 
