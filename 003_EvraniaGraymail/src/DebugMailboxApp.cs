@@ -62,7 +62,7 @@ namespace Evrania.Graymail
 
             if( mailboxes.Count() <= 1 )
             {
-                return mailboxes.First();
+                return mailboxes.FirstOrDefault();
             }
             else
             {
