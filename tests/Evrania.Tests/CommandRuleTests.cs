@@ -205,21 +205,26 @@ namespace Evrania.Tests
             Assert.Equal("", HelpFormatter.DefaultValue(null));
         }
 
-        [Fact]
-        public void SwitchesHelp_EnumListDefault_EmptyShowsNone_OthersJoined()
+        static string Capture(Action write)
         {
             var output = new StringWriter();
             var oldOut = Console.Out;
             try
             {
                 Console.SetOut(output);
-                new CommandAnnouncer().SwitchesHelp(new CommandConsole(), ReflectionUtil.RetrievePropertyList<ArgumentAttributeBase>(new ListDefaults()), false);
+                write();
             }
             finally
             {
                 Console.SetOut(oldOut);
             }
-            string[] rows = output.ToString().Split('\n');
+            return output.ToString();
+        }
+
+        [Fact]
+        public void SwitchesHelp_EnumListDefault_EmptyShowsNone_OthersJoined()
+        {
+            string[] rows = Capture(() => new CommandAnnouncer().SwitchesHelp(new CommandConsole(), ReflectionUtil.RetrievePropertyList<ArgumentAttributeBase>(new ListDefaults()), false)).Split('\n');
             Assert.Equal("[-n | -none <enum values>]", rows.Single(r => r.Contains("-none")).Trim());
             Assert.Equal("[-z | -nil <enum values>]", rows.Single(r => r.Contains("-nil")).Trim());
             Assert.EndsWith("(default: UK, US)", rows.Single(r => r.Contains("-two")).TrimEnd());
@@ -228,18 +233,7 @@ namespace Evrania.Tests
         [Fact]
         public void WriteFixed_WritesBracesAsText()
         {
-            var output = new StringWriter();
-            var oldOut = Console.Out;
-            try
-            {
-                Console.SetOut(output);
-                new CommandConsole().WriteFixed(8, "a{b}");
-            }
-            finally
-            {
-                Console.SetOut(oldOut);
-            }
-            Assert.Equal("a{b}    ", output.ToString());
+            Assert.Equal("a{b}    ", Capture(() => new CommandConsole().WriteFixed(8, "a{b}")));
         }
 
         [Fact]
