@@ -117,7 +117,7 @@ namespace Evrania.Command
             SwitchesHelp(cmd, props, true);
         }
 
-        public void SwitchesHelp(CommandConsole cmd, IList<Tuple<PropertyInfo, ArgumentAttributeBase>> props,bool command)
+        public void SwitchesHelp(CommandConsole cmd, IList<Tuple<PropertyInfo, ArgumentAttributeBase>> props,bool control)
         {
             cmd.SetGrid()
               .AddConstantColumn(3, ' ')
@@ -131,7 +131,7 @@ namespace Evrania.Command
             {
                 var attribute = pair.Item2;
 
-                if(attribute.ControlArgument==command)
+                if(attribute.ControlArgument==control)
                 if (attribute.HelpVisible)
                     if (attribute is StringOptionAttribute)
                     {

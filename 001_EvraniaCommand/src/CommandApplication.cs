@@ -325,7 +325,7 @@ namespace Evrania.Command
             return false;
         }
 
-        private void ShowCommandHelp()
+        private void ShowControlHelp()
         {
             if (this.Ctrl.Quiet)
                 return;

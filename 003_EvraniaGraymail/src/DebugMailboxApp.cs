@@ -13,8 +13,6 @@ namespace Evrania.Graymail
     {
         protected override bool Main( PrepMailboxArgs args )
         {
-            var started = DateTime.Now;
-
             try
             {
                 var prepper = new PrepConnector(Cmd, false);

@@ -23,11 +23,11 @@ namespace Evrania.Common
         /// <returns>Encoded folder or file name</returns>
         public static string FileNameEncode(this string value)
         {
-            char[] chArray = Path.GetInvalidFileNameChars();
+            char[] invalidChars = Path.GetInvalidFileNameChars();
             StringBuilder builder = new StringBuilder();
             foreach (char ch in value)
             {
-                if (chArray.Contains(ch) || ch == '%')
+                if (invalidChars.Contains(ch) || ch == '%')
                 {
                     // Example: ':' (code 3A) becomes "%3A", and '%' itself "%25". The hex digits
                     // are uppercase, two of them, as FileNameDecode reads.

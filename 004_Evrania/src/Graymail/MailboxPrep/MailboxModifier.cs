@@ -26,7 +26,7 @@ namespace Evrania.Graymail.MailboxPrep
                 return false;
 
             Folder bmfolder = GetBulkMailFolder(c_service, bulkfolder, folderlocation);
-            Rule created = CreateBulkMailRule(c_service, bulkrule, bmfolder, priority, unread, cont);
+            CreateBulkMailRule(c_service, bulkrule, bmfolder, priority, unread, cont);
 
             return true;
         }
