@@ -1,6 +1,6 @@
 /*
  * EWS CLIENT REPLACEMENT (stub). No package registry here serves the EWS client library that
- * 003_EvraniaGraymail and 004_Evrania are written against, so this project stands in for it with
+ * Evrania.Graymail and Evrania are written against, so this project stands in for it with
  * the members those parts call and nothing more. Every call is a real HTTPS POST of a small JSON
  * protocol of this project's own to the server at Url (see stubs/ExchangeServer), sent through
  * HttpWebRequest so that ServicePointManager.ServerCertificateValidationCallback decides on the

@@ -1,6 +1,6 @@
 /*
  * EWS CLIENT REPLACEMENT (stub), part two: the folders, inbox rules, addresses and messages that
- * 003_EvraniaGraymail and 004_Evrania use, each loaded from or sent to the server through
+ * Evrania.Graymail and Evrania use, each loaded from or sent to the server through
  * ExchangeService. Only the members those parts call are here.
  */
 using System;

@@ -15,7 +15,7 @@ namespace Evrania.Tests
     {
         public static readonly string Root = FindRoot();
         static readonly string Configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
-        public static readonly string Program = Built("003_EvraniaGraymail", "Evrania.Graymail");
+        public static readonly string Program = Built("Evrania.Graymail", "Evrania.Graymail");
         public static readonly string Server = Built("stubs/ExchangeServer", "ExchangeServer");
 
         static string Built(string project, string name) => Path.Combine(Root, project, "bin", Configuration, "net10.0", name);
