@@ -189,8 +189,20 @@ namespace Evrania.Command
         }
 
         /// <summary>
-        /// Tag names not listed here produce no output. An unknown opening tag pushes nothing,
-        /// and its closing tag pops nothing.
+        /// The style tags: an opening tag pushes its style and its closing tag pops one.
+        /// </summary>
+        private static readonly Dictionary<string, ConsoleStyle> Styles = new Dictionary<string, ConsoleStyle>
+        {
+            { "info", ConsoleStyle.Info },
+            { "warn", ConsoleStyle.Warn },
+            { "error", ConsoleStyle.Error },
+            { "matrix", ConsoleStyle.Matrix },
+            { "example", ConsoleStyle.Example },
+        };
+
+        /// <summary>
+        /// Tag names not listed in Styles or as inserts produce no output. An unknown opening tag
+        /// pushes nothing, and its closing tag pops nothing.
         /// </summary>
         private void ShowLine(string line)
         {
@@ -212,30 +224,13 @@ namespace Evrania.Command
                     }
                     else if (segment.IsOpen)
                     {
-                        if (segment.Markup == "info")
-                        {
-                            this.Cmd.PushStyle(ConsoleStyle.Info);
-                        }
-                        else if (segment.Markup == "warn")
-                        {
-                            this.Cmd.PushStyle(ConsoleStyle.Warn);
-                        }
-                        else if (segment.Markup == "error")
-                        {
-                            this.Cmd.PushStyle(ConsoleStyle.Error);
-                        }
-                        else if (segment.Markup == "matrix")
-                        {
-                            this.Cmd.PushStyle(ConsoleStyle.Matrix);
-                        }
-                        else if (segment.Markup == "example")
-                        {
-                            this.Cmd.PushStyle(ConsoleStyle.Example);
-                        }
+                        ConsoleStyle style;
+                        if (Styles.TryGetValue(segment.Markup, out style))
+                            this.Cmd.PushStyle(style);
                     }
                     else if (segment.IsClose)
                     {
-                        if (new[] { "info", "warn", "error", "matrix", "example" }.Contains(segment.Markup))
+                        if (Styles.ContainsKey(segment.Markup))
                             this.Cmd.PopStyle();
                     }
                 }
